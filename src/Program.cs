@@ -4,6 +4,8 @@ using System.Threading;
 using System.Windows.Forms;
 
 using WebEcs;
+using IeDriverNs;
+using WebDriverNs;
 
 namespace WebEcs
 {
@@ -54,7 +56,7 @@ namespace WebEcs
         public MedicaidPaMain()
         {
             // Check optional parameters on agent startup command
-            bWaitForPage = CheckIfDoNotWaitForPage();
+            bWaitForPage = !CheckIfDoNotWaitForPage();
 
             // Write to an activity file what is happening
             WriteActivityFile("Medicaid PA Web ECS Started");
@@ -109,6 +111,7 @@ namespace WebEcs
             // WebScript must exist before the directory checks and registry settings, because they
             // read its paths and hosts.
             webScript = new WebScript();
+            webScript.InitializeWebScript();
 
             // Check that upload and download directories exist, create them if they don't
             if (!System.IO.Directory.Exists(webScript.sUploadDirectory))
@@ -143,7 +146,7 @@ namespace WebEcs
             /// Start the AutoIePopUp thread
             ///
 
-            new AutoDialog.AutoIePopUp(this, null, "MedicaidPa.exe", "MedicaidPa.vshost.exe");
+            autoIePopUp = new AutoDialog.AutoIePopUp(this, null, "MedicaidPa.exe", "MedicaidPa.vshost.exe");
 
             /// Start the UserAbort thread
             ///
@@ -613,7 +616,7 @@ namespace WebEcs
 
                 // One dialog searcher is reused for the fallback status window check in every
                 // file's polling loop.
-                AutoDialog ad = new AutoDialog(this, null);
+                AutoDialog.AutoDialog ad = new AutoDialog.AutoDialog(this, null);
         
                 // Loop for each file
                 foreach (FileInfo fi in fileEcs)

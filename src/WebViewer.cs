@@ -101,7 +101,7 @@ namespace WebEcs
         public static void AutoLogin(Object oObject)
         {
             MedicaidPaMain main = (MedicaidPaMain)oObject;
-            AutoDialog autoIe = new AutoDialog(main, null);
+            AutoDialog.AutoDialog autoIe = new AutoDialog.AutoDialog(main, null);
             Thread.Sleep(3000);
 
             // The window title and button text must match this form's Text and loginButton.Text
@@ -842,7 +842,7 @@ namespace WebEcs
         public static void AutoDownload(Object oObject)
         {
             MedicaidPaMain main = (MedicaidPaMain)oObject;
-            AutoDialog autoIe = new AutoDialog(main, null);
+            AutoDialog.AutoDialog autoIe = new AutoDialog.AutoDialog(main, null);
 
 
             foreach (string sServiceReportFileName in main.alViewerDownloadFileNames)
