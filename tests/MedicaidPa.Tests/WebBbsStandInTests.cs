@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using WebBbsStandIn;
 using Xunit;
 
 namespace MedicaidPa.Tests
@@ -11,30 +9,20 @@ namespace MedicaidPa.Tests
     // Drives the WebBBS stand-in over plain HTTP, the way a browser would.
     public class WebBbsStandInTests : IDisposable
     {
-        readonly string sFolder = Path.Combine(Path.GetTempPath(), "wbbs-" + Guid.NewGuid().ToString("N"));
+        readonly AgentRun arRun = new AgentRun("demo pw1\nlocked pw2 disabled");
         readonly byte[] abReport = { 0, 13, 10, 45, 45, 255, 65 };
         readonly CookieContainer ccCookies = new CookieContainer();
-        readonly WebBbsServer wbsServer;
         readonly string sBase;
 
         public WebBbsStandInTests()
         {
-            Directory.CreateDirectory(Path.Combine(sFolder, "reports"));
-            File.WriteAllText(Path.Combine(sFolder, "users.txt"), "demo pw1\nlocked pw2 disabled\n");
-            File.WriteAllBytes(Path.Combine(sFolder, "reports", "20261201-0000000001.835"), abReport);
-            TcpListener tlFree = new TcpListener(IPAddress.Loopback, 0);
-            tlFree.Start();
-            int iPort = ((IPEndPoint)tlFree.LocalEndpoint).Port;
-            tlFree.Stop();
-            sBase = "http://127.0.0.1:" + iPort + "/";
-            wbsServer = new WebBbsServer(iPort, sFolder);
-            wbsServer.Start();
+            File.WriteAllBytes(Path.Combine(arRun.sData, "reports", "20261201-0000000001.835"), abReport);
+            sBase = arRun.sBase;
         }
 
         public void Dispose()
         {
-            wbsServer.Stop();
-            Directory.Delete(sFolder, true);
+            arRun.Dispose();
         }
 
         HttpWebResponse Send(string sPath, string sContentType = null, byte[] abBody = null)
@@ -103,7 +91,7 @@ namespace MedicaidPa.Tests
             abReport.CopyTo(abBody, abHead.Length);
             abTail.CopyTo(abBody, abHead.Length + abReport.Length);
             Assert.Contains("Successfully Submitted", Text("WbbsUploadServlet", "multipart/form-data; boundary=XyZ", abBody));
-            Assert.Equal(abReport, File.ReadAllBytes(Path.Combine(sFolder, "received", "claims.837")));
+            Assert.Equal(abReport, File.ReadAllBytes(Path.Combine(arRun.sData, "received", "claims.837")));
 
             HttpWebResponse hwrResponse = Send("WBBSWeb/WbbsDnRetrServlet/20261201-0000000001.835");
             Assert.Equal("attachment; filename=\"20261201-0000000001.835\"", hwrResponse.Headers["Content-Disposition"]);
