@@ -14,13 +14,8 @@ namespace AutoDialog
     /// </summary>
     public class AutoDialog
     {
-        protected WebEcsBase webEcsBase;
-        protected IeDriver ieDriver;
-
         public AutoDialog(WebEcsBase webEcsBaseIn, IeDriver ieDriverIn)
         {
-            webEcsBase = webEcsBaseIn;
-            ieDriver = ieDriverIn;
         }
 
         public bool SearchForDialog(string sCaption)

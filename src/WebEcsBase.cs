@@ -98,7 +98,7 @@ namespace WebEcs
         {
             lock (oFileLock)
             {
-                File.AppendAllText(ACTIVITY_FILE, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + " " + sActivity + Environment.NewLine);
+                File.AppendAllText(ACTIVITY_FILE, TimeStamp() + " " + sActivity + Environment.NewLine);
             }
         }
 
@@ -123,7 +123,7 @@ namespace WebEcs
 
                 if (wcsStatus != WriteCaptureStatus.AppendToWholeFile)
                 {
-                    File.AppendAllText(LOG_FILE, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) + " " + sCapture + Environment.NewLine);
+                    File.AppendAllText(LOG_FILE, TimeStamp() + " " + sCapture + Environment.NewLine);
                 }
 
                 if ((wcsStatus == WriteCaptureStatus.WriteToNorrimexLogAndClose) && (XmlCaptureWriter.WriteState != WriteState.Closed))
@@ -170,7 +170,12 @@ namespace WebEcs
 
         public void WriteDoneFile()
         {
-            WriteXmlFile(DONE_FILE, "WebEcsDone", null, DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), null, null);
+            WriteXmlFile(DONE_FILE, "WebEcsDone", null, TimeStamp(), null, null);
+        }
+
+        static string TimeStamp()
+        {
+            return DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
