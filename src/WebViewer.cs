@@ -280,6 +280,7 @@ namespace WebEcs
                     main.WriteCaptureFile("Running in Production Mode", 0);
                     accessUrl = main.webScript.sProductionUrl;
                 }
+                sUrlAccess = accessUrl;
 
                 main.WriteActivityFile("Navigating to URL " + accessUrl);
                 main.WriteCaptureFile("Navigating to URL " + accessUrl, 0);
@@ -305,7 +306,6 @@ namespace WebEcs
                 {
                     main.WriteActivityFile("The URL could not be retrieved!");
                     main.WriteCaptureFile("The URL could not be retrieved", 0);
-                    // sUrlAccess is reported here, not the URL built in NavigateToWebsite.
                     main.WriteErrorFile("Cannot access '" + sUrlAccess + "' !", 3);
                     return false;
                 }

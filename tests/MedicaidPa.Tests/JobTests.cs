@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Microsoft.Win32;
 using WebEcs;
@@ -137,6 +140,52 @@ namespace MedicaidPa.Tests
 
                 Assert.Contains("<ErrorCode>5</ErrorCode><ErrorMessage>" + sError, arRun.Read("WebEcsError.ccs"));
                 AssertFinished(arRun, false);
+            }
+        }
+
+        [Theory]
+        [InlineData("1")]
+        [InlineData("2")]
+        public void UnretrievedSiteIsAnErrorNamingTheUrl(string sTransmitMode)
+        {
+            using (AgentRun arRun = new AgentRun())
+            {
+                // A proxy's error page, served to every request.
+                TcpListener tlProxy = new TcpListener(IPAddress.Loopback, 0);
+                tlProxy.Start();
+                string sPage = "http://127.0.0.1:" + ((IPEndPoint)tlProxy.LocalEndpoint).Port + "/gone.html";
+                new Thread(delegate()
+                {
+                    byte[] abPage = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\n\r\n<html><body>The requested URL could not be retrieved</body></html>");
+                    try
+                    {
+                        while (true)
+                        {
+                            using (TcpClient tcClient = tlProxy.AcceptTcpClient())
+                            {
+                                tcClient.GetStream().Read(new byte[8192], 0, 8192);
+                                tcClient.GetStream().Write(abPage, 0, abPage.Length);
+                            }
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }) { IsBackground = true }.Start();
+                File.WriteAllText(arRun.Ecs("MedicaidPa\\MedicaidPaScript.ccs"), "<?xml version=\"1.0\"?>\n<MedicaidPaScript><ProductionUrl>" + sPage
+                    + "</ProductionUrl></MedicaidPaScript>");
+                arRun.WriteStartup(sTransmitMode, "0");
+                Process pAgent = arRun.Start();
+                for (int i = 0; (i < 120) && !pAgent.HasExited && !arRun.Read("WebEcsError.ccs").Contains("Cannot access"); i++)
+                {
+                    Thread.Sleep(500);
+                }
+                // The viewer stays open on the error page until the billing software aborts it.
+                File.WriteAllText(arRun.Ecs("WebEcsAbort.ccs"), "");
+
+                Assert.True(pAgent.WaitForExit(20000));
+                tlProxy.Stop();
+                Assert.Contains("<ErrorCode>3</ErrorCode><ErrorMessage>Cannot access '" + sPage + "' !", arRun.Read("WebEcsError.ccs"));
             }
         }
 
