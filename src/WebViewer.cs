@@ -860,11 +860,10 @@ namespace WebEcs
                     // Gives the UI thread time to click the link before the download wait begins.
                     Thread.Sleep(2000);
 
-                    // Names need at least 21 characters. Shorter names throw
-                    // ArgumentOutOfRangeException on this thread, outside any try block. For a
-                    // 21-character name, this keeps characters 0 to 7, adds "-", then keeps
-                    // characters 9 to 20. The result is used only in the log line.
-                    string sDownloadedFileName = sServiceReportFileName.Substring(0, 8) + "-" + sServiceReportFileName.Substring(9, 12);
+                    // For a name of 21 characters or more, this keeps characters 0 to 7, adds "-",
+                    // then keeps characters 9 to 20; a shorter name is kept whole. The result is
+                    // used only in the log line.
+                    string sDownloadedFileName = sServiceReportFileName.Length >= 21 ? sServiceReportFileName.Substring(0, 8) + "-" + sServiceReportFileName.Substring(9, 12) : sServiceReportFileName;
 
                     // Waits up to 60 for the file to appear in the download folder. The same name
                     // is passed twice, and the current count is passed as this file's index.

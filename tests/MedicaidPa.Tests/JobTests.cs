@@ -72,11 +72,14 @@ namespace MedicaidPa.Tests
                 arRun.AddReports(3, ".ZZZ", ".TXN", ".997", ".999", ".835");
                 arRun.AddReports(9, ".997");
                 arRun.AddReports(0, ".TXN");
+                // A name shorter than the portal's own.
+                File.WriteAllText(Path.Combine(arRun.sData, "reports", "R3.997"), "report R3");
+                File.SetLastWriteTime(Path.Combine(arRun.sData, "reports", "R3.997"), DateTime.Today.AddDays(-3).AddHours(12));
                 Directory.CreateDirectory(arRun.Ecs("MedicaidPa\\Download\\"));
                 File.WriteAllText(Path.Combine(arRun.Ecs("MedicaidPa\\Download\\"), "old.txt"), "old");
                 arRun.Run();
 
-                Assert.Equal(new[] { "20261201-0000000003.997", "20261201-0000000003.999", "20261201-0000000003.TXN", "20261201-0000000003.ZZZ" }, arRun.Downloaded());
+                Assert.Equal(new[] { "20261201-0000000003.997", "20261201-0000000003.999", "20261201-0000000003.TXN", "20261201-0000000003.ZZZ", "R3.997" }, arRun.Downloaded());
                 AssertFinished(arRun, true);
             }
         }
