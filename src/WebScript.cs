@@ -154,22 +154,29 @@ namespace WebEcs
                 // the file.
                 xtrReader.XmlResolver = null;
 
-                // Consumes the first node, normally the XML declaration. If the file starts
-                // directly with its root element, that root is skipped here and never checked
-                // against the setting names, though its children still are.
-                xtrReader.Read();
-                // Malformed XML throws XmlException out of this method. Any settings assigned
-                // before the bad spot stay changed.
-                while (xtrReader.Read())
+                try
                 {
-                    // IsStartElement first skips whitespace, comments and processing instructions.
-                    // Elements are matched at any depth, so wrapper elements with other names are
-                    // just walked through. If a setting name appears more than once, the last
-                    // occurrence wins.
-                    if (xtrReader.IsStartElement())
-                    {                        
-                        ProcessXmlElement(xtrReader);
+                    // Consumes the first node, normally the XML declaration. If the file starts
+                    // directly with its root element, that root is skipped here and never checked
+                    // against the setting names, though its children still are.
+                    xtrReader.Read();
+                    // Malformed XML throws XmlException out of this method. Any settings assigned
+                    // before the bad spot stay changed.
+                    while (xtrReader.Read())
+                    {
+                        // IsStartElement first skips whitespace, comments and processing instructions.
+                        // Elements are matched at any depth, so wrapper elements with other names are
+                        // just walked through. If a setting name appears more than once, the last
+                        // occurrence wins.
+                        if (xtrReader.IsStartElement())
+                        {                        
+                            ProcessXmlElement(xtrReader);
+                        }
                     }
+                }
+                finally
+                {
+                    xtrReader.Close();
                 }
             }
         }
