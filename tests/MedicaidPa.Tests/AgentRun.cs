@@ -70,10 +70,15 @@ namespace MedicaidPa.Tests
         {
             foreach (string sType in asTypes)
             {
-                string sReport = Path.Combine(sData, "reports", "20261201-00000000" + iDaysAgo.ToString("D2") + sType);
-                File.WriteAllText(sReport, "report " + sType + " of " + Day(iDaysAgo));
-                File.SetLastWriteTime(sReport, DateTime.Today.AddDays(-iDaysAgo).AddHours(12));
+                AddReport("20261201-00000000" + iDaysAgo.ToString("D2") + sType, iDaysAgo);
             }
+        }
+
+        public void AddReport(string sName, int iDaysAgo)
+        {
+            string sReport = Path.Combine(sData, "reports", sName);
+            File.WriteAllText(sReport, "report " + sName + " of " + Day(iDaysAgo));
+            File.SetLastWriteTime(sReport, DateTime.Today.AddDays(-iDaysAgo).AddHours(12));
         }
 
         public string[] Downloaded()

@@ -73,8 +73,7 @@ namespace MedicaidPa.Tests
                 arRun.AddReports(9, ".997");
                 arRun.AddReports(0, ".TXN");
                 // A name shorter than the portal's own.
-                File.WriteAllText(Path.Combine(arRun.sData, "reports", "R3.997"), "report R3");
-                File.SetLastWriteTime(Path.Combine(arRun.sData, "reports", "R3.997"), DateTime.Today.AddDays(-3).AddHours(12));
+                arRun.AddReport("R3.997", 3);
                 Directory.CreateDirectory(arRun.Ecs("MedicaidPa\\Download\\"));
                 File.WriteAllText(Path.Combine(arRun.Ecs("MedicaidPa\\Download\\"), "old.txt"), "old");
                 arRun.Run();
