@@ -13,7 +13,7 @@ using IeDriverNs;
 namespace WebEcs
 {
     /// <summary>
-    /// Where a capture line goes besides the capture file. The viewer passes 0 (AppendToWholeFile).
+    /// Where a capture line goes besides the capture file.
     /// </summary>
     public enum WriteCaptureStatus
     {

@@ -272,18 +272,18 @@ namespace WebEcs
             {
                 if (main.sRunMode.Equals("1"))
                 {
-                    main.WriteCaptureFile("Running in Testing Mode", 0);
+                    main.WriteCaptureFile("Running in Testing Mode", WriteCaptureStatus.AppendToWholeFile);
                     accessUrl = main.webScript.sTestingUrl + main.webScript.sTestingLoginPageUrl;
                 }
                 else
                 {
-                    main.WriteCaptureFile("Running in Production Mode", 0);
+                    main.WriteCaptureFile("Running in Production Mode", WriteCaptureStatus.AppendToWholeFile);
                     accessUrl = main.webScript.sProductionUrl;
                 }
                 sUrlAccess = accessUrl;
 
                 main.WriteActivityFile("Navigating to URL " + accessUrl);
-                main.WriteCaptureFile("Navigating to URL " + accessUrl, 0);
+                main.WriteCaptureFile("Navigating to URL " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
 
                 main.webDriver.NavigateToUrl(accessUrl);
             }
@@ -305,13 +305,13 @@ namespace WebEcs
                 if (main.webDriver.CheckPageForError(displayFailMessage))
                 {
                     main.WriteActivityFile("The URL could not be retrieved!");
-                    main.WriteCaptureFile("The URL could not be retrieved", 0);
+                    main.WriteCaptureFile("The URL could not be retrieved", WriteCaptureStatus.AppendToWholeFile);
                     main.WriteErrorFile("Cannot access '" + sUrlAccess + "' !", 3);
                     return false;
                 }
 
                 main.WriteActivityFile("The URL was retrieved");
-                main.WriteCaptureFile("The URL was retrieved", 0);
+                main.WriteCaptureFile("The URL was retrieved", WriteCaptureStatus.AppendToWholeFile);
                 return true;
             }
             catch (Exception e)
@@ -333,14 +333,14 @@ namespace WebEcs
                 main.WriteActivityFile("Logging in to Medicaid PA EBX EDS website");
 
                 main.WriteCaptureFile("Setting username edit box '" + main.webScript.sUsernameEditBox +
-                               "' with username '" + main.sUsername + "'", 0);
+                               "' with username '" + main.sUsername + "'", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.SetEditBoxValue(main.webScript.sUsernameEditBox, main.sUsername);
 
                 main.WriteCaptureFile("Setting password edit box '" + main.webScript.sPasswordEditBox +
-                               "' with password '********'", 0);
+                               "' with password '********'", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.SetEditBoxValue(main.webScript.sPasswordEditBox, main.sPassword);
 
-                main.WriteCaptureFile("Clicking Button 'button' to validate user and login to website", 0);
+                main.WriteCaptureFile("Clicking Button 'button' to validate user and login to website", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.ClickButton(main.webScript.sTestingLoginButton);
             }
             catch (Exception e)
@@ -361,14 +361,14 @@ namespace WebEcs
                 if (main.webDriver.CheckPageForMessage(main.webScript.sInvalidLoginMessage))
                 {
                     main.WriteActivityFile("Login failed, username and/or password is invalid");
-                    main.WriteCaptureFile("Cannot login, username and/or password is invalid", 0);
+                    main.WriteCaptureFile("Cannot login, username and/or password is invalid", WriteCaptureStatus.AppendToWholeFile);
                     main.WriteErrorFile("Login failed, username and/or password is invalid", 5);
                     return false;
                 }
                 else if (main.webDriver.CheckPageForMessage(main.webScript.sAccountDisabledMessage))
                 {
                     main.WriteActivityFile("Login failed, user account has been disabled");
-                    main.WriteCaptureFile("Cannot login, user account has been disabled", 0);
+                    main.WriteCaptureFile("Cannot login, user account has been disabled", WriteCaptureStatus.AppendToWholeFile);
                     main.WriteErrorFile("Login failed, user account has been disabled", 5);
                     return false;
                 }
@@ -390,12 +390,12 @@ namespace WebEcs
                     if (displayPageTitle.Equals(checkPageTitle))
                     {
                         main.WriteActivityFile("Login was successful, loaded home page " + checkPageTitle);
-                        main.WriteCaptureFile("Login was successful, loaded home page " + checkPageTitle, 0);
+                        main.WriteCaptureFile("Login was successful, loaded home page " + checkPageTitle, WriteCaptureStatus.AppendToWholeFile);
                         return true;
                     }
 
                     main.WriteActivityFile("Failed to reach home page " + checkPageTitle);
-                    main.WriteCaptureFile("Failed to reach home page " + checkPageTitle, 0);
+                    main.WriteCaptureFile("Failed to reach home page " + checkPageTitle, WriteCaptureStatus.AppendToWholeFile);
                     main.WriteErrorFile("Failed to reach home page " + checkPageTitle, 4);
                     return false;
                 }
@@ -442,19 +442,19 @@ namespace WebEcs
                 main.WriteActivityFile("Changing password with the Medicaid PA EBX EDS website");
 
                 main.WriteCaptureFile("Setting current password edit box '" + main.webScript.sOldPasswordEditBox +
-                               "' with old password '********'", 0);
+                               "' with old password '********'", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.SetEditBoxValue(main.webScript.sOldPasswordEditBox, main.sPassword);
                 
                 main.WriteCaptureFile("Setting new password edit box '" + main.webScript.sNewPasswordEditBox +
-                    "' with new password '********'", 0);
+                    "' with new password '********'", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.SetEditBoxValue(main.webScript.sNewPasswordEditBox, main.sNewPassword);
 
                 main.WriteCaptureFile("Setting confirm password edit box '" + main.webScript.sPasswordCheckEditBox +
-                    "' with new password '********'", 0);
+                    "' with new password '********'", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.SetEditBoxValue(main.webScript.sPasswordCheckEditBox, main.sNewPassword);
 
                 main.WriteCaptureFile("Clicking button with value '" + main.webScript.sValidatePswdButton +
-                    "' to validate password change", 0);
+                    "' to validate password change", WriteCaptureStatus.AppendToWholeFile);
 
                 main.webDriver.ClickUnknownButtonWithValue(main.webScript.sValidatePswdButton);
             }
@@ -474,16 +474,16 @@ namespace WebEcs
                 {
                     main.WriteStatusFile(main.WEB_ECS_PASSWORD_CHANGE, main.sNewPassword);
                     main.WriteActivityFile("Login was successful, password changed");
-                    main.WriteCaptureFile("Login was successful, password changed", 0);
+                    main.WriteCaptureFile("Login was successful, password changed", WriteCaptureStatus.AppendToWholeFile);
 
-                    main.WriteCaptureFile("Executing javascript '" + main.webScript.sGoNewPagePswdJavaScript + "' to go to home page", 0);
+                    main.WriteCaptureFile("Executing javascript '" + main.webScript.sGoNewPagePswdJavaScript + "' to go to home page", WriteCaptureStatus.AppendToWholeFile);
                     main.webDriver.ExecuteJavaScript(main.webScript.sGoNewPagePswdJavaScript);
 
                     return true;
                 }
 
                 main.WriteActivityFile("Failed to change password");
-                main.WriteCaptureFile("Failed to change password", 0);
+                main.WriteCaptureFile("Failed to change password", WriteCaptureStatus.AppendToWholeFile);
                 main.WriteErrorFile("Failed to change password", main.PAGE_LOAD_ERROR);
 
                 return false;
@@ -514,7 +514,7 @@ namespace WebEcs
                 }
 
                 main.WriteActivityFile("Navigating to JSP URL " + accessUrl + " for file submission");
-                main.WriteCaptureFile("Navigating to JSP URL " + accessUrl + " for file submission", 0);
+                main.WriteCaptureFile("Navigating to JSP URL " + accessUrl + " for file submission", WriteCaptureStatus.AppendToWholeFile);
 
                 main.webDriver.NavigateToUrl(accessUrl);
             }
@@ -552,13 +552,13 @@ namespace WebEcs
                     currentPageTitle.Equals(accessUrl))
                 {
                     main.WriteActivityFile("Successfully loaded file submission page " + accessUrl);
-                    main.WriteCaptureFile("Successfully reached file submission page " + accessUrl, 0);
+                    main.WriteCaptureFile("Successfully reached file submission page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
                     
                     return true;
                 }
 
                 main.WriteActivityFile("Failed to reach file submission page " + accessUrl);
-                main.WriteCaptureFile("Failed to reach file submission page " + accessUrl, 0);
+                main.WriteCaptureFile("Failed to reach file submission page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
                 main.WriteErrorFile("Failed to reach file submission page " + accessUrl, 4);
                 return false;
             }
@@ -585,7 +585,7 @@ namespace WebEcs
                 }
 
                 main.WriteActivityFile("Navigating to JSP URL " + accessUrl + " for file retrieval");
-                main.WriteCaptureFile("Navigating to JSP URL " + accessUrl + " for file retrieval", 0);
+                main.WriteCaptureFile("Navigating to JSP URL " + accessUrl + " for file retrieval", WriteCaptureStatus.AppendToWholeFile);
 
                 main.webDriver.NavigateToUrl(accessUrl);
             }
@@ -618,13 +618,13 @@ namespace WebEcs
                     currentPageTitle.Equals(accessUrl))
                 {
                     main.WriteActivityFile("Successfully loaded file retrieval page " + accessUrl);
-                    main.WriteCaptureFile("Successfully reached file retrieval page " + accessUrl, 0);
+                    main.WriteCaptureFile("Successfully reached file retrieval page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
 
                     return true;
                 }
 
                 main.WriteActivityFile("Failed to reach file retrieval page " + accessUrl);
-                main.WriteCaptureFile("Failed to reach file retrieval page " + accessUrl, 0);
+                main.WriteCaptureFile("Failed to reach file retrieval page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
                 main.WriteErrorFile("Failed to reach file retrieval page " + accessUrl, 4);
                 return false;
             }
@@ -654,11 +654,11 @@ namespace WebEcs
                 {
                     main.sViewerUploadFileName = file.FullName;
                     main.WriteActivityFile("Attempting to upload ECS claims file '" + main.sViewerUploadFileName + "'");
-                    main.WriteCaptureFile("Attempting to upload ECS claims file '" + main.sViewerUploadFileName + "'", 0);
+                    main.WriteCaptureFile("Attempting to upload ECS claims file '" + main.sViewerUploadFileName + "'", WriteCaptureStatus.AppendToWholeFile);
 
                     oAutoFileUpload = new AutoFileUpload(main, main.ieDriver, main.sViewerUploadFileName);
                     main.WriteCaptureFile("Setting edit box '" + main.webScript.sUploadFileEditBox +
-                        "' to set upload file name '" + main.sViewerUploadFileName + "'", 0);
+                        "' to set upload file name '" + main.sViewerUploadFileName + "'", WriteCaptureStatus.AppendToWholeFile);
                     main.webDriver.ClickAndSetEditBox(main.webScript.sUploadFileEditBox, main.sViewerUploadFileName);
 
                     // Waits up to 30 for the file chooser to be handled before the submit script
@@ -669,7 +669,7 @@ namespace WebEcs
                 }
 
                 main.WriteActivityFile("File upload process complete");
-                main.WriteCaptureFile("File upload process completed, " + main.iViewerFilesUploaded + " files have been uploaded", 0);
+                main.WriteCaptureFile("File upload process completed, " + main.iViewerFilesUploaded + " files have been uploaded", WriteCaptureStatus.AppendToWholeFile);
             }
             catch (Exception e)
             {
@@ -727,7 +727,7 @@ namespace WebEcs
                 if (bUploadedFile)
                 {
                         main.WriteActivityFile("File " + main.sViewerUploadFileName + " uploaded successfully");
-                        main.WriteCaptureFile("File " + main.sViewerUploadFileName + " uploaded successfully", 0);
+                        main.WriteCaptureFile("File " + main.sViewerUploadFileName + " uploaded successfully", WriteCaptureStatus.AppendToWholeFile);
                         main.iFilesUploaded++;
 
                         DirectoryInfo dInfo = new DirectoryInfo(main.webScript.sUploadDirectory);
@@ -736,7 +736,7 @@ namespace WebEcs
                         foreach (FileInfo file in Files)
                         {
                             main.WriteActivityFile("Deleting '" + file.FullName + "' from Norrimex upload folder");
-                            main.WriteCaptureFile("Deleting '" + file.FullName + "' from Norrimex upload folder", 0);
+                            main.WriteCaptureFile("Deleting '" + file.FullName + "' from Norrimex upload folder", WriteCaptureStatus.AppendToWholeFile);
                             file.Delete();
                         }
                 }
@@ -762,7 +762,7 @@ namespace WebEcs
 
             try
             {
-                main.WriteCaptureFile("Emptying download directory of previously downloaded files", 0);
+                main.WriteCaptureFile("Emptying download directory of previously downloaded files", WriteCaptureStatus.AppendToWholeFile);
                 foreach (FileInfo file in Files)
                 {
                     file.Delete();
@@ -783,7 +783,7 @@ namespace WebEcs
         {
             try
             {
-                main.WriteCaptureFile("Executing javascript '" + main.webScript.sExpandAllJavaScript + "' to list all files available for download", 0);
+                main.WriteCaptureFile("Executing javascript '" + main.webScript.sExpandAllJavaScript + "' to list all files available for download", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.ExecuteJavaScript(main.webScript.sExpandAllJavaScript);
             }
             catch (Exception e)
@@ -804,7 +804,7 @@ namespace WebEcs
                 main.GenerateDownloadDateRange(main.sDownloadFrom, main.sDownloadThru, DownloadDateRange, 1);
 
                 main.WriteActivityFile("Searching for files available for downloading");
-                main.WriteCaptureFile("Searching for files available for downloading", 0);
+                main.WriteCaptureFile("Searching for files available for downloading", WriteCaptureStatus.AppendToWholeFile);
 
                 main.webDriver.GetFileNamesByTableAndRange(main.alViewerDownloadFileNames, main.alDownloadTypeList, DownloadDateRange);
             }
@@ -823,14 +823,14 @@ namespace WebEcs
         {
             main.iViewerFilesDownloaded = 0;
 
-            main.WriteCaptureFile("Begin looping through report file name links for downloading", 0);
+            main.WriteCaptureFile("Begin looping through report file name links for downloading", WriteCaptureStatus.AppendToWholeFile);
 
             tAutoDownload.Start(main);
         }
 
         public void DownloadNextFile()
         {
-            main.WriteCaptureFile("Clicking link to download file '" + main.sViewerDownloadFileName + "'", 0);
+            main.WriteCaptureFile("Clicking link to download file '" + main.sViewerDownloadFileName + "'", WriteCaptureStatus.AppendToWholeFile);
             main.webDriver.ClickLink(main.sViewerDownloadFileName);
         }
 
@@ -851,7 +851,7 @@ namespace WebEcs
                     sServiceReportFileName.Length > 0)
                 {
                     main.WriteActivityFile("Attempting to download file '" + sServiceReportFileName + "'");
-                    main.WriteCaptureFile("Attempting to download file '" + sServiceReportFileName + "'", 0);
+                    main.WriteCaptureFile("Attempting to download file '" + sServiceReportFileName + "'", WriteCaptureStatus.AppendToWholeFile);
 
                     // This must be set before the button press, because DownloadNextFile on the UI
                     // thread reads this shared field to find the link.
@@ -880,7 +880,7 @@ namespace WebEcs
                         Thread.Sleep(1000);
                         main.iViewerFilesDownloaded++;
                     }
-                    main.WriteCaptureFile("" + main.iViewerFilesDownloaded + " Files have now been downloaded", 0);
+                    main.WriteCaptureFile(main.iViewerFilesDownloaded + " Files have now been downloaded", WriteCaptureStatus.AppendToWholeFile);
                     Thread.Sleep(1000);
                 }
             }
@@ -908,7 +908,7 @@ namespace WebEcs
                     accessUrl = main.webScript.sProductionUrl + main.webScript.sLogoutJsp;
                 }
                 main.WriteActivityFile("Logging out from website");
-                main.WriteCaptureFile("Accessing JSP URL " + accessUrl + " to logout from website", 0);
+                main.WriteCaptureFile("Accessing JSP URL " + accessUrl + " to logout from website", WriteCaptureStatus.AppendToWholeFile);
                 main.webDriver.NavigateToUrl(accessUrl);
                 webBrowser.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(webBrowser_DocumentCompleted_LogOut);
             }
