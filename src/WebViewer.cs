@@ -306,7 +306,7 @@ namespace WebEcs
                 {
                     main.WriteActivityFile("The URL could not be retrieved!");
                     main.WriteCaptureFile("The URL could not be retrieved", WriteCaptureStatus.AppendToWholeFile);
-                    main.WriteErrorFile("Cannot access '" + sUrlAccess + "' !", 3);
+                    main.WriteErrorFile("Cannot access '" + sUrlAccess + "' !", WebEcsBase.URL_NOT_RETRIEVED_ERROR);
                     return false;
                 }
 
@@ -362,14 +362,14 @@ namespace WebEcs
                 {
                     main.WriteActivityFile("Login failed, username and/or password is invalid");
                     main.WriteCaptureFile("Cannot login, username and/or password is invalid", WriteCaptureStatus.AppendToWholeFile);
-                    main.WriteErrorFile("Login failed, username and/or password is invalid", 5);
+                    main.WriteErrorFile("Login failed, username and/or password is invalid", WebEcsBase.USER_LOGIN_ERROR);
                     return false;
                 }
                 else if (main.webDriver.CheckPageForMessage(main.webScript.sAccountDisabledMessage))
                 {
                     main.WriteActivityFile("Login failed, user account has been disabled");
                     main.WriteCaptureFile("Cannot login, user account has been disabled", WriteCaptureStatus.AppendToWholeFile);
-                    main.WriteErrorFile("Login failed, user account has been disabled", 5);
+                    main.WriteErrorFile("Login failed, user account has been disabled", WebEcsBase.USER_LOGIN_ERROR);
                     return false;
                 }
                 else
@@ -396,7 +396,7 @@ namespace WebEcs
 
                     main.WriteActivityFile("Failed to reach home page " + checkPageTitle);
                     main.WriteCaptureFile("Failed to reach home page " + checkPageTitle, WriteCaptureStatus.AppendToWholeFile);
-                    main.WriteErrorFile("Failed to reach home page " + checkPageTitle, 4);
+                    main.WriteErrorFile("Failed to reach home page " + checkPageTitle, main.PAGE_LOAD_ERROR);
                     return false;
                 }
             }
@@ -559,7 +559,7 @@ namespace WebEcs
 
                 main.WriteActivityFile("Failed to reach file submission page " + accessUrl);
                 main.WriteCaptureFile("Failed to reach file submission page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
-                main.WriteErrorFile("Failed to reach file submission page " + accessUrl, 4);
+                main.WriteErrorFile("Failed to reach file submission page " + accessUrl, main.PAGE_LOAD_ERROR);
                 return false;
             }
             catch (Exception e)
@@ -625,7 +625,7 @@ namespace WebEcs
 
                 main.WriteActivityFile("Failed to reach file retrieval page " + accessUrl);
                 main.WriteCaptureFile("Failed to reach file retrieval page " + accessUrl, WriteCaptureStatus.AppendToWholeFile);
-                main.WriteErrorFile("Failed to reach file retrieval page " + accessUrl, 4);
+                main.WriteErrorFile("Failed to reach file retrieval page " + accessUrl, main.PAGE_LOAD_ERROR);
                 return false;
             }
             catch (Exception e)
