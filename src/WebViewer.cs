@@ -63,7 +63,7 @@ namespace WebEcs
             string sDialogTitle2 = "";
             // "NO" unless in remittance mode. The value is passed as the last argument of the
             // second AutoModalDialog; the first always gets "Download".
-            string sSetForeground = "NO";
+            string sZipOptionButton = "NO";
 
             // Run mode "1" selects the testing site's titles, URLs and dialogs; any other value
             // selects production.
@@ -80,11 +80,11 @@ namespace WebEcs
 
             if (main.CheckIfDoingRemittance(main.sTransmitMode)) 
             {
-                sSetForeground = "YES";
+                sZipOptionButton = "YES";
             }
 
             autoIeModalDialog1 = new AutoModalDialog(main, main.webDriver, "MedicaidPa.exe", "MedicaidPa.vshost.exe", sDialogTitle1, "Download");
-            autoIeModalDialog2 = new AutoModalDialog(main, main.webDriver, "MedicaidPa.exe", "MedicaidPa.vshost.exe", sDialogTitle2, sSetForeground);
+            autoIeModalDialog2 = new AutoModalDialog(main, main.webDriver, "MedicaidPa.exe", "MedicaidPa.vshost.exe", sDialogTitle2, sZipOptionButton);
 
             // The first link in the handler chain. The constructor subscribes before navigating so
             // the completion of the first page is not missed.
@@ -532,23 +532,23 @@ namespace WebEcs
         public bool NavigatedToUploadPage()
         {
             string accessUrl = "";
-            string displayPageTitle = "";
+            string checkPageTitle = "";
 
             try
             {
                 if (main.sRunMode.Equals("1"))
                 {
                     accessUrl = main.webScript.sTestingUrl + main.webScript.sTestingFileSubmissionJsp;
-                    displayPageTitle = main.webScript.sTestingFileSubmissionTitle;
+                    checkPageTitle = main.webScript.sTestingFileSubmissionTitle;
                 }
                 else
                 {
                     accessUrl = main.webScript.sProductionUrl + main.webScript.sFileSubmissionJsp;
-                    displayPageTitle = main.webScript.sFileSubmissionTitle;
+                    checkPageTitle = main.webScript.sFileSubmissionTitle;
                 }
 
                 string currentPageTitle = main.webDriver.GetLocationName();
-                if (currentPageTitle.Equals(displayPageTitle) ||
+                if (currentPageTitle.Equals(checkPageTitle) ||
                     currentPageTitle.Equals(accessUrl))
                 {
                     main.WriteActivityFile("Successfully loaded file submission page " + accessUrl);
@@ -598,23 +598,23 @@ namespace WebEcs
         public bool NavigatedToDownloadPage()
         {
             string accessUrl = "";
-            string displayPageTitle = "";
+            string checkPageTitle = "";
 
             try
             {
                 if (main.sRunMode.Equals("1"))
                 {
                     accessUrl = main.webScript.sTestingUrl + main.webScript.sTestingFileRetrievalJsp;
-                    displayPageTitle = main.webScript.sTestingFileRetrievalTitle;
+                    checkPageTitle = main.webScript.sTestingFileRetrievalTitle;
                 }
                 else
                 {
                     accessUrl = main.webScript.sProductionUrl + main.webScript.sFileRetrievalJsp;
-                    displayPageTitle = main.webScript.sFileRetrievalTitle;
+                    checkPageTitle = main.webScript.sFileRetrievalTitle;
                 }
 
                 string currentPageTitle = main.webDriver.GetLocationName();
-                if (currentPageTitle.Equals(displayPageTitle) ||
+                if (currentPageTitle.Equals(checkPageTitle) ||
                     currentPageTitle.Equals(accessUrl))
                 {
                     main.WriteActivityFile("Successfully loaded file retrieval page " + accessUrl);
