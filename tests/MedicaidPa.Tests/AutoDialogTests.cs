@@ -12,7 +12,7 @@ namespace MedicaidPa.Tests
         [Fact]
         public void ButtonIsPressedOnItsFormsThread()
         {
-            Form frmDialog = new Form();
+            Form frmDialog = null;
             int iClickThread = 0;
             ManualResetEvent mreShown = new ManualResetEvent(false);
             Thread tForm = new Thread(delegate ()
